@@ -546,14 +546,15 @@ namespace ConfigTool
             // GetDirectoryName on a path ending in "\" returns the path without that slash; on "."
             // it returns an empty string, so no source or root is found.
             string sourcePath = Path.GetDirectoryName(GetSourcePath());
+            string sourcesDir = Path.DirectorySeparatorChar + "Sources" + Path.DirectorySeparatorChar;
 
-            int pos = sourcePath.IndexOf(@"\Sources\", StringComparison.CurrentCultureIgnoreCase);
+            int pos = sourcePath.IndexOf(sourcesDir, StringComparison.CurrentCultureIgnoreCase);
 
             if (pos > 0)
             {
-                sourceName = sourcePath.Substring(pos + @"\Sources\".Length);
+                sourceName = sourcePath.Substring(pos + sourcesDir.Length);
 
-                pos = sourceName.IndexOf(@"\");
+                pos = sourceName.IndexOf(Path.DirectorySeparatorChar);
 
                 if (pos > 0)
                 {
@@ -573,7 +574,7 @@ namespace ConfigTool
             string rootPath = "";
             string sourcePath = Path.GetDirectoryName(GetSourcePath());
 
-            int pos = sourcePath.IndexOf(@"\Sources\", StringComparison.CurrentCultureIgnoreCase);
+            int pos = sourcePath.IndexOf(Path.DirectorySeparatorChar + "Sources" + Path.DirectorySeparatorChar, StringComparison.CurrentCultureIgnoreCase);
 
             if (pos > 0)
             {

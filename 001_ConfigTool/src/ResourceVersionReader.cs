@@ -166,9 +166,9 @@ namespace ConfigTool
         {
             get
             {
-                if (!m_versionInfo.ContainsKey("OriginalName"))
+                if (!m_versionInfo.ContainsKey("OriginalFilename"))
                     return "";
-                return m_versionInfo["OriginalName"];
+                return m_versionInfo["OriginalFilename"];
             }
         }
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using GuideToolAddin.Proxy.TvSetupBase;
+using static GuideToolAddin.Proxy.TvSetupBase;
 
 namespace ConfigTool
 {

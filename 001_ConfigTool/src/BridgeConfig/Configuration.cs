@@ -72,7 +72,7 @@ namespace BridgeConfig
         {
             // Adds "Wow6432Node\" to installer paths only when that key exists, as it does on
             // 64-bit Windows.
-            String wow6432NodePathNode = (Registry.LocalMachine.OpenSubKey(@"\Software\Wow6432Node", false) != null) ? "Wow6432Node\\" : string.Empty;
+            String wow6432NodePathNode = (Registry.LocalMachine.OpenSubKey(@"Software\Wow6432Node", false) != null) ? "Wow6432Node\\" : string.Empty;
 
             string bridgeDirPath = ConfigTool.Config.GetSourcePath();
             // The bridge folder must contain Bridge.dll, because the same path is loaded as a
