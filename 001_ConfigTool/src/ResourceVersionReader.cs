@@ -458,8 +458,8 @@ namespace ConfigTool
 		    // align data position
             nSize += nSize % sizeof(UInt32) != 0 ? 4 - (nSize % sizeof(UInt32)) : 0;
 		    
-            // read string
-            m_versionInfo[key] = System.Text.Encoding.Unicode.GetString(src, (int)(dReadPosSrc + nSize), (res.wLength - (int)nSize));
+            // read string, without its terminating zero
+            m_versionInfo[key] = System.Text.Encoding.Unicode.GetString(src, (int)(dReadPosSrc + nSize), (res.wLength - (int)nSize)).TrimEnd('\0');
 
 		    // move reading pointer
 		    dReadPosSrc = dReadPosSrc + res.wLength;
