@@ -187,6 +187,52 @@ namespace Tests
         }
 
         [Fact]
+        public void AddedUserChannelJoinsTheList()
+        {
+            Config.WriteChannelList(m_tree.SettingsFile, new List<Config.BridgeChannel> {
+                Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-HD", 7, 1, "7|177000|23|52|49|49|48") });
+            WndMain main = new WndMain(m_tree.SettingsFile);
+
+            FormDriver.Run(() => main.ShowDialog(),
+                () =>
+                {
+                    Post(main, () => FormDriver.Click(main, "BtnAddChannel"));
+                    return true;
+                },
+                () =>
+                {
+                    WndAddChannel dlg = FormDriver.Find<WndAddChannel>();
+                    if (dlg == null)
+                        return false;
+                    dlg.EbCallSign.Text = "MYCH";
+                    dlg.EbNumber.Text = "5.1";
+                    dlg.EbSetTopBoxNumber.Text = "42.3";
+                    return true;
+                },
+                () =>
+                {
+                    WndAddChannel dlg = FormDriver.Find<WndAddChannel>();
+                    if (!FormDriver.Control<Button>(dlg, "BtnOk").Enabled)
+                        return false;
+                    FormDriver.Click(dlg, "BtnOk");
+                    return true;
+                },
+                () =>
+                {
+                    if (FormDriver.Find<WndAddChannel>() != null)
+                        return false;
+                    main.Close();
+                    return true;
+                });
+
+            List<Config.BridgeChannel> saved = Config.GetChannelList(m_tree.SettingsFile);
+            Assert.Equal(new[] { "WKST-HD", "MYCH" }, saved.Select(channel => channel.MediaCenterName));
+            Assert.Equal(Config.eBridgeChannelType.BridgeChannelTypeUser, saved[1].Type);
+            Assert.Equal(42, saved[1].SetTopBoxChannelNumber);
+            Assert.Equal(3, saved[1].SetTopBoxChannelSubNumber);
+        }
+
+        [Fact]
         public void PassthroughChannelGoesIntoTheOptions()
         {
             WndMain main = new WndMain(m_tree.SettingsFile);

@@ -46,72 +46,80 @@ namespace ConfigTool
         private void OnBtnChannels(object sender, EventArgs e)
         {
             List<Config.BridgeChannel> channels = GetChannelList();
-            WndScan dlg = new WndScan(WndScan.eDialogType.ShowChannelList);
-            foreach (Config.BridgeChannel channel in channels)
+            using (WndScan dlg = new WndScan(WndScan.eDialogType.ShowChannelList))
             {
-                if (channel.Type != Config.eBridgeChannelType.BridgeChannelTypeScanned)
-                    continue;
-                WndScan.ScannedChannel scannedChannel = WndScan.CreateScannedChannelFromConfig(channel.MediaCenterName,
-                    (UInt32)channel.SetTopBoxChannelNumber, (UInt32)channel.SetTopBoxChannelSubNumber, channel.TuningInfo);
-                if (scannedChannel != null)
-                    dlg.AddScannedChannel(scannedChannel);
-            }
+                foreach (Config.BridgeChannel channel in channels)
+                {
+                    if (channel.Type != Config.eBridgeChannelType.BridgeChannelTypeScanned)
+                        continue;
+                    WndScan.ScannedChannel scannedChannel = WndScan.CreateScannedChannelFromConfig(channel.MediaCenterName,
+                        (UInt32)channel.SetTopBoxChannelNumber, (UInt32)channel.SetTopBoxChannelSubNumber, channel.TuningInfo);
+                    if (scannedChannel != null)
+                        dlg.AddScannedChannel(scannedChannel);
+                }
 
-            if (dlg.ShowDialog(this) != DialogResult.OK)
-                return;
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
 
-            // The scanned channels are replaced by the dialog's list; other channels stay.
-            channels.RemoveAll(delegate(Config.BridgeChannel channel)
-            {
-                return channel.Type == Config.eBridgeChannelType.BridgeChannelTypeScanned;
-            });
-            foreach (WndScan.ScannedChannel scannedChannel in dlg.GetScannedChannels())
-            {
-                Config.BridgeChannel channel = new Config.BridgeChannel();
-                channel.Type = Config.eBridgeChannelType.BridgeChannelTypeScanned;
-                channel.MediaCenterName = scannedChannel.Name;
-                channel.SetTopBoxChannelNumber = (int)scannedChannel.VirtualNumber;
-                channel.SetTopBoxChannelSubNumber = (int)scannedChannel.VirtualSubNumber;
-                channel.TuningInfo = scannedChannel.TuningInfo;
-                channels.Add(channel);
+                // The scanned channels are replaced by the dialog's list; other channels stay.
+                channels.RemoveAll(delegate(Config.BridgeChannel channel)
+                {
+                    return channel.Type == Config.eBridgeChannelType.BridgeChannelTypeScanned;
+                });
+                foreach (WndScan.ScannedChannel scannedChannel in dlg.GetScannedChannels())
+                {
+                    Config.BridgeChannel channel = new Config.BridgeChannel();
+                    channel.Type = Config.eBridgeChannelType.BridgeChannelTypeScanned;
+                    channel.MediaCenterName = scannedChannel.Name;
+                    channel.SetTopBoxChannelNumber = (int)scannedChannel.VirtualNumber;
+                    channel.SetTopBoxChannelSubNumber = (int)scannedChannel.VirtualSubNumber;
+                    channel.TuningInfo = scannedChannel.TuningInfo;
+                    channels.Add(channel);
+                }
             }
             Config.WriteChannelList(m_settingsFile, channels);
         }
 
         private void OnBtnPassthroughChannel(object sender, EventArgs e)
         {
-            WndScan dlg = new WndScan(WndScan.eDialogType.SelectChannel);
-            if (dlg.ShowDialog(this) != DialogResult.OK)
-                return;
+            using (WndScan dlg = new WndScan(WndScan.eDialogType.SelectChannel))
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
 
-            Config.Options options = Config.GetOptions(m_settingsFile);
-            options.BdaPassthroughTuningInfo = dlg.GetSelectedScannedChannel().TuningInfo;
-            options.BdaPassthroughChannel = true;
-            Config.SetOptions(m_settingsFile, options);
+                Config.Options options = Config.GetOptions(m_settingsFile);
+                options.BdaPassthroughTuningInfo = dlg.GetSelectedScannedChannel().TuningInfo;
+                options.BdaPassthroughChannel = true;
+                Config.SetOptions(m_settingsFile, options);
+            }
         }
 
         private void OnBtnAddChannel(object sender, EventArgs e)
         {
-            WndAddChannel dlg = new WndAddChannel();
-            if (dlg.ShowDialog(this) != DialogResult.OK)
-                return;
+            using (WndAddChannel dlg = new WndAddChannel())
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK)
+                    return;
 
-            List<Config.BridgeChannel> channels = GetChannelList();
-            Config.BridgeChannel channel = new Config.BridgeChannel();
-            channel.Type = Config.eBridgeChannelType.BridgeChannelTypeUser;
-            channel.MediaCenterName = dlg.EbCallSign.Text;
-            channel.SetTopBoxChannelNumber = dlg.SetTopBoxNumber;
-            channel.SetTopBoxChannelSubNumber = dlg.SetTopBoxSubNumber;
-            channels.Add(channel);
-            Config.WriteChannelList(m_settingsFile, channels);
+                List<Config.BridgeChannel> channels = GetChannelList();
+                Config.BridgeChannel channel = new Config.BridgeChannel();
+                channel.Type = Config.eBridgeChannelType.BridgeChannelTypeUser;
+                channel.MediaCenterName = dlg.EbCallSign.Text;
+                channel.SetTopBoxChannelNumber = dlg.SetTopBoxNumber;
+                channel.SetTopBoxChannelSubNumber = dlg.SetTopBoxSubNumber;
+                channels.Add(channel);
+                Config.WriteChannelList(m_settingsFile, channels);
+            }
         }
 
         private void OnBtnActivation(object sender, EventArgs e)
         {
             string productId = BridgeConfig.Configuration.GetLicenseProductId2();
             Activation activation = new Activation(Config.GetDataPath() + LICENSE_FILE_NAME, productId, LICENSE_PUBLIC_KEY);
-            WndActivation dlg = new WndActivation(BridgeConfig.Configuration.GetProductName(), productId, activation, false);
-            dlg.ShowDialog(this);
+            using (WndActivation dlg = new WndActivation(BridgeConfig.Configuration.GetProductName(), productId, activation, false))
+            {
+                dlg.ShowDialog(this);
+            }
         }
 
         private void InitializeComponent()
