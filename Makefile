@@ -6,7 +6,7 @@ STUBS = stubs/bin/libkernel32.so stubs/bin/libshlwapi.so stubs/bin/Bridge.dll
 CONFIGTOOL_BIN = 001_ConfigTool/bin/$(CONFIGURATION)/net48
 SOURCE_DIR = run/Sources/AtscQam
 
-.PHONY: all build test run-configtool run-addin clean
+.PHONY: all build test run-configtool run-addin
 
 all: build
 
@@ -33,5 +33,3 @@ run-configtool: build
 run-addin: build
 	mono stubs/MediaCenterAddin/bin/$(CONFIGURATION)/net48/MediaCenterAddin.exe $(PORT)
 
-clean:
-	rm -rf stubs/bin run */bin */obj stubs/*/bin stubs/*/obj

@@ -60,6 +60,30 @@ namespace Tests
             control.BeginInvoke((MethodInvoker)delegate { click(); });
         }
 
+        /// <summary>
+        /// Clicks a button of the main window, takes the steps in the dialog it opens, and closes the
+        /// main window once the dialog has gone.
+        /// </summary>
+        private void RunFromMainWindow<T>(string button, params Func<bool>[] steps) where T : Form
+        {
+            WndMain main = new WndMain(m_tree.SettingsFile);
+            List<Func<bool>> all = new List<Func<bool>>();
+            all.Add(() =>
+            {
+                Post(main, () => FormDriver.Click(main, button));
+                return true;
+            });
+            all.AddRange(steps);
+            all.Add(() =>
+            {
+                if (FormDriver.Find<T>() != null)
+                    return false;
+                main.Close();
+                return true;
+            });
+            FormDriver.Run(() => main.ShowDialog(), all.ToArray());
+        }
+
         private static ToolStripItem ToolStripButton(WndScan dlg, string name)
         {
             return FormDriver.Control<ToolStrip>(dlg, "TbChannels").Items[name];
@@ -142,15 +166,9 @@ namespace Tests
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-HD", 7, 1, "7|177000|23|52|49|49|48"),
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeUser, "MYCH", 42, 0, null),
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-WX", 7, 2, "7|177000|23|68|65|65|64") });
-            WndMain main = new WndMain(m_tree.SettingsFile);
             string[] listed = null;
 
-            FormDriver.Run(() => main.ShowDialog(),
-                () =>
-                {
-                    Post(main, () => FormDriver.Click(main, "BtnChannels"));
-                    return true;
-                },
+            RunFromMainWindow<WndScan>("BtnChannels",
                 () =>
                 {
                     WndSelectFrequencies select = FormDriver.Find<WndSelectFrequencies>();
@@ -170,13 +188,6 @@ namespace Tests
                     ToolStripButton(dlg, "BtnDelete").PerformClick();
                     FormDriver.Click(dlg, "BtnOk");
                     return true;
-                },
-                () =>
-                {
-                    if (FormDriver.Find<WndScan>() != null)
-                        return false;
-                    main.Close();
-                    return true;
                 });
 
             Assert.Equal(new[] { "7.1 WKST-HD", "7.2 WKST-WX" }, listed);
@@ -191,14 +202,8 @@ namespace Tests
         {
             Config.WriteChannelList(m_tree.SettingsFile, new List<Config.BridgeChannel> {
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-HD", 7, 1, "7|177000|23|52|49|49|48") });
-            WndMain main = new WndMain(m_tree.SettingsFile);
 
-            FormDriver.Run(() => main.ShowDialog(),
-                () =>
-                {
-                    Post(main, () => FormDriver.Click(main, "BtnAddChannel"));
-                    return true;
-                },
+            RunFromMainWindow<WndAddChannel>("BtnAddChannel",
                 () =>
                 {
                     WndAddChannel dlg = FormDriver.Find<WndAddChannel>();
@@ -216,13 +221,6 @@ namespace Tests
                         return false;
                     FormDriver.Click(dlg, "BtnOk");
                     return true;
-                },
-                () =>
-                {
-                    if (FormDriver.Find<WndAddChannel>() != null)
-                        return false;
-                    main.Close();
-                    return true;
                 });
 
             List<Config.BridgeChannel> saved = Config.GetChannelList(m_tree.SettingsFile);
@@ -235,14 +233,8 @@ namespace Tests
         [Fact]
         public void PassthroughChannelGoesIntoTheOptions()
         {
-            WndMain main = new WndMain(m_tree.SettingsFile);
 
-            FormDriver.Run(() => main.ShowDialog(),
-                () =>
-                {
-                    Post(main, () => FormDriver.Click(main, "BtnPassthroughChannel"));
-                    return true;
-                },
+            RunFromMainWindow<WndScan>("BtnPassthroughChannel",
                 () =>
                 {
                     WndScan dlg = FormDriver.Find<WndScan>();
@@ -259,13 +251,6 @@ namespace Tests
                         return false;
                     FormDriver.Click(dlg, "BtnOk");
                     return true;
-                },
-                () =>
-                {
-                    if (FormDriver.Find<WndScan>() != null)
-                        return false;
-                    main.Close();
-                    return true;
                 });
 
             Config.Options options = Config.GetOptions(m_tree.SettingsFile);
@@ -276,15 +261,9 @@ namespace Tests
         [Fact]
         public void ActivationIsRefused()
         {
-            WndMain main = new WndMain(m_tree.SettingsFile);
             string result = null;
 
-            FormDriver.Run(() => main.ShowDialog(),
-                () =>
-                {
-                    Post(main, () => FormDriver.Click(main, "BtnActivation"));
-                    return true;
-                },
+            RunFromMainWindow<WndActivation>("BtnActivation",
                 () =>
                 {
                     WndActivation wizard = FormDriver.Find<WndActivation>();
@@ -308,13 +287,6 @@ namespace Tests
                         return false;
                     result = FormDriver.Control<Label>(wizard, "lblActivationResult").Text;
                     FormDriver.Click(wizard, "btnNext");
-                    return true;
-                },
-                () =>
-                {
-                    if (FormDriver.Find<WndActivation>() != null)
-                        return false;
-                    main.Close();
                     return true;
                 });
 
