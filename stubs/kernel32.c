@@ -1,11 +1,13 @@
 /*
  * Stand-in for the kernel32.dll functions that ConfigTool calls, for running it under Mono on
  * Linux (mapped to this library by ConfigTool.exe.config).
- * LoadLibraryW, GetProcAddress and FreeLibrary go to dlopen, dlsym and dlclose. LoadLibraryEx
+ * LoadLibraryW, GetProcAddress and FreeLibrary go to dlopen, dlsym and dlclose. LoadLibraryExW
  * with LOAD_LIBRARY_AS_DATAFILE reads a PE file into memory, and FindResourceEx, SizeofResource,
- * LoadResource and LockResource read its resource directory.
+ * LoadResource and LockResource read its resource directory. Errors are set both for GetLastError
+ * and, as errno, for a SetLastError import.
  */
 #include <dlfcn.h>
+#include <errno.h>
 #include <stdint.h>
 #include <stdio.h>
 #include <stdlib.h>
@@ -47,7 +49,7 @@ void *LoadLibraryW(const uint16_t *fileName)
     void *lib = dlopen(path, RTLD_NOW);
     if (!lib) {
         fprintf(stderr, "LoadLibraryW: %s\n", dlerror());
-        last_error = ERROR_FILE_NOT_FOUND;
+        errno = last_error = ERROR_FILE_NOT_FOUND;
     }
     return lib;
 }
@@ -71,21 +73,21 @@ int FreeLibrary(void *module)
     return dlclose(module) == 0;
 }
 
-void *LoadLibraryEx(const char *fileName, void *file, uint32_t flags)
+void *LoadLibraryExW(const uint16_t *fileName, void *file, uint32_t flags)
 {
     (void)file;
     if (!(flags & LOAD_LIBRARY_AS_DATAFILE)) {
-        last_error = ERROR_INVALID_PARAMETER;
+        errno = last_error = ERROR_INVALID_PARAMETER;
         return NULL;
     }
     char path[4096];
-    snprintf(path, sizeof(path), "%s", fileName);
+    utf16_to_utf8(fileName, path, sizeof(path));
     for (char *p = path; *p; p++)
         if (*p == '\\')
             *p = '/';
     FILE *f = fopen(path, "rb");
     if (!f) {
-        last_error = ERROR_FILE_NOT_FOUND;
+        errno = last_error = ERROR_FILE_NOT_FOUND;
         return NULL;
     }
     data_file *df = calloc(1, sizeof(data_file));
@@ -97,7 +99,7 @@ void *LoadLibraryEx(const char *fileName, void *file, uint32_t flags)
         fclose(f);
         free(df->data);
         free(df);
-        last_error = ERROR_BAD_FORMAT;
+        errno = last_error = ERROR_BAD_FORMAT;
         return NULL;
     }
     fclose(f);
@@ -154,29 +156,29 @@ void *FindResourceEx(void *module, uint32_t type, uint32_t name, uint16_t langua
     data_file *df = module;
     size_t pe = get32(df, 0x3C);
     if (get32(df, pe) != 0x4550) {
-        last_error = ERROR_BAD_FORMAT;
+        errno = last_error = ERROR_BAD_FORMAT;
         return NULL;
     }
     size_t optional = pe + 24;
     size_t directories = optional + (get16(df, optional) == 0x20B ? 112 : 96);
     size_t root = rva_to_offset(df, get32(df, directories + 2 * 8));
     if (root == 0) {
-        last_error = ERROR_RESOURCE_DATA_NOT_FOUND;
+        errno = last_error = ERROR_RESOURCE_DATA_NOT_FOUND;
         return NULL;
     }
     int64_t entry = find_entry(df, root, type, 0);
     if (entry < 0 || !(entry & 0x80000000)) {
-        last_error = ERROR_RESOURCE_TYPE_NOT_FOUND;
+        errno = last_error = ERROR_RESOURCE_TYPE_NOT_FOUND;
         return NULL;
     }
     entry = find_entry(df, root + (entry & 0x7FFFFFFF), name, 0);
     if (entry < 0 || !(entry & 0x80000000)) {
-        last_error = ERROR_RESOURCE_NAME_NOT_FOUND;
+        errno = last_error = ERROR_RESOURCE_NAME_NOT_FOUND;
         return NULL;
     }
     entry = find_entry(df, root + (entry & 0x7FFFFFFF), language, language == 0);
     if (entry < 0 || (entry & 0x80000000) || root + entry + 16 > df->size) {
-        last_error = ERROR_RESOURCE_LANG_NOT_FOUND;
+        errno = last_error = ERROR_RESOURCE_LANG_NOT_FOUND;
         return NULL;
     }
     return df->data + root + entry;
@@ -192,7 +194,7 @@ void *LoadResource(void *module, void *resInfo)
     data_file *df = module;
     size_t offset = rva_to_offset(df, get32(df, (unsigned char *)resInfo - df->data));
     if (offset == 0 || offset + SizeofResource(module, resInfo) > df->size) {
-        last_error = ERROR_RESOURCE_DATA_NOT_FOUND;
+        errno = last_error = ERROR_RESOURCE_DATA_NOT_FOUND;
         return NULL;
     }
     return df->data + offset;

@@ -112,6 +112,43 @@ namespace Tests
         }
 
         [Fact]
+        public void ChannelListKeepsATuningInfoWithMarkupCharacters()
+        {
+            string file = NewSettingsFile();
+            Config.BridgeChannel channel = new Config.BridgeChannel();
+            channel.TuningInfo = "<a href=\"x\">&amp;";
+
+            Assert.True(Config.WriteChannelList(file, new List<Config.BridgeChannel> { channel }));
+
+            Assert.Equal("<a href=\"x\">&amp;", Config.GetChannelList(file).Single().TuningInfo);
+        }
+
+        private static void ReadOptionsFirst()
+        {
+            AppDomain domain = AppDomain.CurrentDomain;
+            domain.SetData("delay", Config.GetOptions((string)domain.GetData("file")).StopAcquisitionOnIdleDelay);
+        }
+
+        [Fact]
+        public void OptionsOfASettingsFileThatDoesNotParseAreTheDefaults()
+        {
+            string file = Path.Combine(m_dir, "settings.xml");
+            File.WriteAllText(file, "<Config><Settings>");
+            // A domain of its own, in which nothing of Config has run before.
+            AppDomain domain = AppDomain.CreateDomain("options", null, AppDomain.CurrentDomain.SetupInformation);
+            try
+            {
+                domain.SetData("file", file);
+                domain.DoCallBack(ReadOptionsFirst);
+                Assert.Equal(300, domain.GetData("delay"));
+            }
+            finally
+            {
+                AppDomain.Unload(domain);
+            }
+        }
+
+        [Fact]
         public void ActivationStateWithoutLicenceDataIsMissing()
         {
             Activation activation = new Activation(Path.Combine(m_dir, "license.xml"), "atscqam", "");

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using ConfigTool;
 using Xunit;
@@ -24,6 +25,33 @@ namespace Tests
         }
 
         [Fact]
+        public void VersionStringWithAnEmptyValue()
+        {
+            // ConfigTool.exe's LegalCopyright entry (40 bytes) made a LegalTrademarks entry with no
+            // value: 6 bytes of header and the 15-character key, then 2 bytes of padding.
+            byte[] exe = File.ReadAllBytes(ConfigToolExe);
+            byte[] entry = Encoding.Unicode.GetBytes("\u0028\u0002\u0001LegalCopyright\0 \0");
+            byte[] empty = Encoding.Unicode.GetBytes("\u0026\0\u0001LegalTrademarks\0\0");
+            int at = BitConverter.ToString(exe).IndexOf(BitConverter.ToString(entry), StringComparison.Ordinal) / 3;
+            empty.CopyTo(exe, at);
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".exe");
+            File.WriteAllBytes(file, exe);
+            try
+            {
+                ResourceVersionReader reader = new ResourceVersionReader();
+                string error;
+
+                Assert.True(reader.ReadExeFile(file, out error), error);
+                Assert.Equal("", reader.LegalTrademarks);
+                Assert.Equal("ConfigTool.exe", reader.OriginalName);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
         public void VersionStringsOfAMissingFile()
         {
             ResourceVersionReader reader = new ResourceVersionReader();
@@ -40,7 +68,7 @@ namespace Tests
             string home = Environment.GetEnvironmentVariable("HOME");
             string dir = Path.Combine(Path.GetTempPath(), "home-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, ".shmessageboxcheck"), "ConfigTool\n");
+            File.WriteAllText(Path.Combine(dir, ".shmessageboxcheck"), "ConfigTool.Title.Text\n");
             Environment.SetEnvironmentVariable("HOME", dir);
             try
             {
@@ -49,6 +77,11 @@ namespace Tests
 
                 Assert.Equal(DialogResult.Cancel, result);
                 Assert.False(shown);
+
+                // Another box is still shown; with no answer on the terminal, it is closed.
+                result = MessageBoxCheck.Show(IntPtr.Zero, "Other text", "Title", MessageBoxButtons.OK, MessageBoxIcon.Error, out shown);
+                Assert.Equal(DialogResult.OK, result);
+                Assert.True(shown);
             }
             finally
             {

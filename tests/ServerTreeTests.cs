@@ -162,9 +162,12 @@ namespace Tests
         [Fact]
         public void MainWindowShowsTheSavedChannelsAndSavesTheList()
         {
+            Config.BridgeChannel user = Channel(Config.eBridgeChannelType.BridgeChannelTypeUser, "MYCH", 42, 0, null);
+            user.XmltvChannelId = "mych.example";
+            user.XmltvName = "My \"Channel\"";
             Config.WriteChannelList(m_tree.SettingsFile, new List<Config.BridgeChannel> {
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-HD", 7, 1, "7|177000|23|52|49|49|48"),
-                Channel(Config.eBridgeChannelType.BridgeChannelTypeUser, "MYCH", 42, 0, null),
+                user,
                 Channel(Config.eBridgeChannelType.BridgeChannelTypeScanned, "WKST-WX", 7, 2, "7|177000|23|68|65|65|64") });
             string[] listed = null;
 
@@ -193,6 +196,8 @@ namespace Tests
             Assert.Equal(new[] { "7.1 WKST-HD", "7.2 WKST-WX" }, listed);
             List<Config.BridgeChannel> saved = Config.GetChannelList(m_tree.SettingsFile);
             Assert.Equal(new[] { "MYCH", "WKST-HD" }, saved.Select(channel => channel.MediaCenterName));
+            Assert.Equal("mych.example", saved[0].XmltvChannelId);
+            Assert.Equal("My \"Channel\"", saved[0].XmltvName);
             Assert.Equal("7|177000|23|52|49|49|48", saved[1].TuningInfo);
             Assert.Equal(Config.eBridgeChannelType.BridgeChannelTypeScanned, saved[1].Type);
         }

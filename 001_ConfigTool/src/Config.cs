@@ -341,7 +341,8 @@ namespace ConfigTool
         private static void BuildSettingsMapFromXml(string xmlFileData, Dictionary<string, string> valuesMap, Dictionary<string, string> sectionsMap)
         {
             // A file that does not parse leaves the maps empty rather than throwing, so callers
-            // then fall back entirely to defaults.
+            // then fall back entirely to defaults; Init runs before the parse, so they exist.
+            Init();
             StringReader defStruct = new StringReader(xmlFileData);
             XmlDocument xd;
             try
@@ -891,16 +892,16 @@ namespace ConfigTool
 
         /// <summary>
         /// Existing parameters are rewritten in place; missing ones are added with a comment block
-        /// only when they differ from the default, or have no default. The file is left alone when
-        /// it cannot be read.
+        /// only when they differ from the default, or have no default. The file is left alone, and
+        /// false returned, when it cannot be read or written.
         /// </summary>
-        public static void SetOptions(string filename, Options options)
+        public static bool SetOptions(string filename, Options options)
         {
             System.Text.Encoding encoding;
             string configFileString = ReadFileToString(filename, out encoding);
 
             if (configFileString == null)
-                return;
+                return false;
 
             Dictionary<string, string> userValues = new Dictionary<string, string>();
             BuildSettingsMapFromXml(configFileString, userValues, null);
@@ -950,21 +951,20 @@ namespace ConfigTool
             }
 
             {
-                TextWriter objStreamWriter;
                 try
                 {
                     // Writing with the encoding detected on read keeps the file in its original
-                    // encoding. Write errors are silently ignored.
-                    objStreamWriter = new StreamWriter(filename, false, encoding);    // overwrite, and keep original encoding
-
-                    objStreamWriter.Write(configFileString);
-
-                    objStreamWriter.Dispose();
+                    // encoding.
+                    using (TextWriter objStreamWriter = new StreamWriter(filename, false, encoding))    // overwrite, and keep original encoding
+                        objStreamWriter.Write(configFileString);
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
+
+            return true;
         }
 
         public static bool GetXmlElementValue(string name, string xmlFile, out string value)
@@ -1064,8 +1064,8 @@ namespace ConfigTool
         }
 
         /// <summary>
-        /// Only ensures a Config root exists; returns true only if that had to be added. A missing
-        /// file is created, using Unicode encoding.
+        /// Only ensures a Config root exists; returns true only if that had to be added and was
+        /// written. A missing file is created, using Unicode encoding.
         /// </summary>
         public static bool UpgradeConfigFile(string filename)
         {
@@ -1084,14 +1084,12 @@ namespace ConfigTool
             if (bFileUpdated)
                 try
                 {
-                    TextWriter objStreamWriter = new StreamWriter(filename, false, encoding);    // overwrite, and keep original encoding
-
-                    objStreamWriter.Write(s);
-
-                    objStreamWriter.Dispose();
+                    using (TextWriter objStreamWriter = new StreamWriter(filename, false, encoding))    // overwrite, and keep original encoding
+                        objStreamWriter.Write(s);
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
 
             return bFileUpdated;
@@ -1199,10 +1197,15 @@ namespace ConfigTool
                 sw.Write(" Index=\"{0}\"",
                 program.Index.ToString());
 
-                // TuningInfo is written without escaping, unlike WmisUId and MediaCenterName, and
-                // is omitted entirely when null or empty.
+                sw.Write(" XmltvChannelId=\"{0}\"",
+                SecurityElement.Escape(program.XmltvChannelId));
+
+                sw.Write(" XmltvName=\"{0}\"",
+                SecurityElement.Escape(program.XmltvName));
+
+                // TuningInfo is omitted entirely when null or empty.
                 if (program.TuningInfo != null && program.TuningInfo.Length > 0)
-                    sw.Write(" TuningInfo=\"{0}\"", program.TuningInfo);
+                    sw.Write(" TuningInfo=\"{0}\"", SecurityElement.Escape(program.TuningInfo));
 
                 sw.Write("/>\r\n");
             }
@@ -1228,11 +1231,8 @@ namespace ConfigTool
             if (bFileUpdated)
                 try
                 {
-                    TextWriter objStreamWriter = new StreamWriter(filename, false, encoding);    // overwrite, and keep original encoding
-
-                    objStreamWriter.Write(configFileString);
-
-                    objStreamWriter.Dispose();
+                    using (TextWriter objStreamWriter = new StreamWriter(filename, false, encoding))    // overwrite, and keep original encoding
+                        objStreamWriter.Write(configFileString);
                 }
                 catch (Exception)
                 {

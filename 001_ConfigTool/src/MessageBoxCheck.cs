@@ -9,7 +9,7 @@ namespace ConfigTool
 {
     /// <summary>
     /// Message box with a "don't show again" check box. The user's choice is stored under a
-    /// registry value named after the executing assembly.
+    /// registry value named after the executing assembly and the box.
     /// </summary>
     public static class MessageBoxCheck
     {
@@ -67,7 +67,8 @@ namespace ConfigTool
                 // Any other button set breaks into an attached debugger and falls back to a plain
                 // OK box.
                 default:
-                    Debugger.Break();
+                    if (Debugger.IsAttached)
+                        Debugger.Break();
                     mbcflag = MessageBoxCheckFlags.MB_OK;
                     break;
             }
@@ -91,9 +92,9 @@ namespace ConfigTool
             }
 
             // The default of -1 is what comes back when the box is suppressed, which lets that
-            // case be told apart below. All message boxes in this assembly share one registry
-            // value, so suppressing one suppresses all of them.
-            iRet = SHMessageBoxCheck(parent, text, title, mbcflag, -1, Assembly.GetExecutingAssembly().GetName().Name);
+            // case be told apart below. Each box has its own registry value, named after the
+            // assembly, the title and the text, so suppressing one leaves the others shown.
+            iRet = SHMessageBoxCheck(parent, text, title, mbcflag, -1, Assembly.GetExecutingAssembly().GetName().Name + "." + title + "." + text);
 
             if (iRet == -1)
             {
@@ -117,10 +118,11 @@ namespace ConfigTool
                     case (int)MessageBoxResult.IDNO:
                         RetVal = DialogResult.No;
                         break;
-                    // Results outside the mapped four break into the debugger and are reported as
-                    // Cancel.
+                    // Results outside the mapped four break into an attached debugger and are
+                    // reported as Cancel.
                     default:
-                        Debugger.Break();
+                        if (Debugger.IsAttached)
+                            Debugger.Break();
                         RetVal = DialogResult.Cancel;
                         break;
                 }

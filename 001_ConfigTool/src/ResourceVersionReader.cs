@@ -47,7 +47,7 @@ namespace ConfigTool
         [DllImport("kernel32.dll", CharSet = CharSet.Auto)]
         public static extern int GetLastError();
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern IntPtr LoadLibraryEx(string lpFileName, IntPtr hFile, UInt32 dwFlags);
 
         [DllImport("kernel32.dll", SetLastError = true)]
@@ -58,7 +58,7 @@ namespace ConfigTool
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern bool EnumResourceLanguages(IntPtr hModule, UInt32 lpszType, UInt32 lpName, EnumResourceLanguagesDelegate lpEnumFunc, IntPtr lParam);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr FindResourceEx(IntPtr hModule, UInt32 lpType, UInt32 lpName, UInt16 wLanguage);
 	
 	    [DllImport("kernel32.dll", SetLastError = true)]
@@ -67,7 +67,7 @@ namespace ConfigTool
         [DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr LoadResource(IntPtr hModule, IntPtr hResInfo);
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         static extern IntPtr LockResource(IntPtr hResData);
 
 	    #endregion
@@ -257,9 +257,9 @@ namespace ConfigTool
 
             // here are the UNICODE chars until the next 0
             int end = offset + totalSize;
-            for (; end < data.Length; end += 2)
+            for (; end + 1 < data.Length; end += 2)
             {
-                if (data[end] == 0)
+                if (data[end] == 0 && data[end + 1] == 0)
                     break;
             }
 
@@ -301,7 +301,7 @@ namespace ConfigTool
             hModule = LoadLibraryEx(filename, IntPtr.Zero, LOAD_LIBRARY_AS_DATAFILE);
             if (hModule == IntPtr.Zero)
             {
-                error = "Unable to open file '" + filename + "' (" + ResourceVersionReader.GetLastError() + ")";
+                error = "Unable to open file '" + filename + "' (" + Marshal.GetLastWin32Error() + ")";
                 bRes = false;
                 return bRes;
             }
@@ -310,7 +310,7 @@ namespace ConfigTool
             hResInfo = FindResourceEx(hModule, RT_VERSION, VS_VERSION_INFO, langId);
             if (hResInfo == IntPtr.Zero)
             {
-                error = "Unable to find resource for language id '" + langId.ToString() + "' (" + ResourceVersionReader.GetLastError() + ")";
+                error = "Unable to find resource for language id '" + langId.ToString() + "' (" + Marshal.GetLastWin32Error() + ")";
                 bRes = false;
                 FreeLibrary(hModule);
                 return bRes;
@@ -323,7 +323,7 @@ namespace ConfigTool
             hResData = LoadResource(hModule, hResInfo);
             if (hResData == IntPtr.Zero)
             {
-                error = "Unable to load resource for language id '" + langId.ToString() + "' (" + ResourceVersionReader.GetLastError() + ")";
+                error = "Unable to load resource for language id '" + langId.ToString() + "' (" + Marshal.GetLastWin32Error() + ")";
                 bRes = false;
                 FreeLibrary(hModule);
                 return bRes;
@@ -333,7 +333,7 @@ namespace ConfigTool
             lpBuffer = LockResource(hResData);
             if (lpBuffer == IntPtr.Zero)
             {
-                error = "Unable to lock resource for language id '" + langId.ToString() + "' (" + ResourceVersionReader.GetLastError() + ")";
+                error = "Unable to lock resource for language id '" + langId.ToString() + "' (" + Marshal.GetLastWin32Error() + ")";
                 bRes = false;
                 FreeLibrary(hModule);
                 return bRes;
@@ -353,7 +353,7 @@ namespace ConfigTool
             {
                 // A parse failure is structural, not a Win32 call failure, so the error code
                 // appended here may not relate to it.
-                error = "Unable to create new resource version '" + langId.ToString() + "' (" + ResourceVersionReader.GetLastError() + ")";
+                error = "Unable to create new resource version '" + langId.ToString() + "' (" + Marshal.GetLastWin32Error() + ")";
                 bRes = false;
                 return bRes;
             }
@@ -458,8 +458,8 @@ namespace ConfigTool
 		    // align data position
             nSize += nSize % sizeof(UInt32) != 0 ? 4 - (nSize % sizeof(UInt32)) : 0;
 		    
-            // read string, without its terminating zero
-            m_versionInfo[key] = System.Text.Encoding.Unicode.GetString(src, (int)(dReadPosSrc + nSize), (res.wLength - (int)nSize)).TrimEnd('\0');
+            // read string, without its terminating zero; an empty value may end before the aligned position
+            m_versionInfo[key] = System.Text.Encoding.Unicode.GetString(src, (int)(dReadPosSrc + nSize), Math.Max(0, res.wLength - (int)nSize)).TrimEnd('\0');
 
 		    // move reading pointer
 		    dReadPosSrc = dReadPosSrc + res.wLength;

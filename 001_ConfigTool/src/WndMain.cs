@@ -43,6 +43,12 @@ namespace ConfigTool
             return channels != null ? channels : new List<Config.BridgeChannel>();
         }
 
+        private void ReportIfNotSaved(bool saved)
+        {
+            if (!saved)
+                MessageBox.Show(this, "Unable to save " + m_settingsFile, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
         private void OnBtnChannels(object sender, EventArgs e)
         {
             List<Config.BridgeChannel> channels = GetChannelList();
@@ -77,7 +83,7 @@ namespace ConfigTool
                     channels.Add(channel);
                 }
             }
-            Config.WriteChannelList(m_settingsFile, channels);
+            ReportIfNotSaved(Config.WriteChannelList(m_settingsFile, channels));
         }
 
         private void OnBtnPassthroughChannel(object sender, EventArgs e)
@@ -90,7 +96,7 @@ namespace ConfigTool
                 Config.Options options = Config.GetOptions(m_settingsFile);
                 options.BdaPassthroughTuningInfo = dlg.GetSelectedScannedChannel().TuningInfo;
                 options.BdaPassthroughChannel = true;
-                Config.SetOptions(m_settingsFile, options);
+                ReportIfNotSaved(Config.SetOptions(m_settingsFile, options));
             }
         }
 
@@ -108,7 +114,7 @@ namespace ConfigTool
                 channel.SetTopBoxChannelNumber = dlg.SetTopBoxNumber;
                 channel.SetTopBoxChannelSubNumber = dlg.SetTopBoxSubNumber;
                 channels.Add(channel);
-                Config.WriteChannelList(m_settingsFile, channels);
+                ReportIfNotSaved(Config.WriteChannelList(m_settingsFile, channels));
             }
         }
 

@@ -516,7 +516,7 @@ namespace ConfigTool
       {
         if (File.Exists("AtscFrequencies.xml"))
         {
-          frequenciesFile = File.Open("AtscFrequencies.xml", FileMode.Open);
+          frequenciesFile = File.OpenRead("AtscFrequencies.xml");
         }
       }
       catch (Exception)
@@ -527,7 +527,8 @@ namespace ConfigTool
         frequenciesFile = GetEmbeddedFile("AtscFrequencies.xml");
       }
 
-      m_markets = ReadFrequenciesFile(frequenciesFile);
+      using (frequenciesFile)
+        m_markets = ReadFrequenciesFile(frequenciesFile);
       foreach (Market market in m_markets)
       {
         CbMarket.Items.Add(market);

@@ -48,9 +48,10 @@ namespace MceMessageBox
 
             if (args.Length > 3)
             {
-                // A fourth argument that fails to parse leaves serverPort at 0 (TryParse writes 0
-                // on failure), not at the 6255 default.
-                int.TryParse(UnescapeString(args[3]), out serverPort);
+                // A fourth argument that fails to parse leaves serverPort at the 6255 default.
+                int port;
+                if (int.TryParse(UnescapeString(args[3]), out port))
+                    serverPort = port;
             }
 
             if(!Connect(serverPort))

@@ -59,7 +59,7 @@ namespace BridgeConfig
         static string m_sourceDirPath;
         static IntPtr m_dll = IntPtr.Zero;
 
-        [DllImport("kernel32.dll")]
+        [DllImport("kernel32.dll", SetLastError = true)]
         public static extern IntPtr LoadLibraryW([MarshalAs(UnmanagedType.LPWStr), In]string lpLibFileName);
 
         [DllImport("kernel32.dll", CharSet = CharSet.Ansi, ExactSpelling = true)]
@@ -138,7 +138,8 @@ namespace BridgeConfig
             m_sourceDirPath = bridgeDirPath;
 
             // Template names are compared without regard to case. A template not listed here
-            // leaves the type and product fields unchanged, and the library is still loaded.
+            // makes the type Unknown and leaves the product fields unchanged, and the library is
+            // still loaded.
             if (sourceTemplateType.Equals("atsc&qam", StringComparison.CurrentCultureIgnoreCase))
             {
                 m_sourceType = eSourceType.AtscQam;
@@ -186,6 +187,10 @@ namespace BridgeConfig
                 m_licenseProductId = "colossus";
                 m_productForumId = "53";
             }
+            else
+            {
+                m_sourceType = eSourceType.Unknown;
+            }
 
             m_sourceDllName = "Bridge.dll";
             // Keeps the raw template text, with its original case, for passing to the native
@@ -195,8 +200,6 @@ namespace BridgeConfig
             m_dll = Configuration.LoadLibraryW(bridgeDirPath + @"\" + m_sourceDllName);
             if (m_dll == IntPtr.Zero)
             {
-                // GetLastWin32Error is called here without SetLastError on the import, so the
-                // number shown may not come from LoadLibraryW.
                 MessageBox.Show("Failed to load library " + bridgeDirPath + @"\" + m_sourceDllName + ": " + Marshal.GetLastWin32Error());
                 return;
             }
