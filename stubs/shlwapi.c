@@ -2,7 +2,7 @@
  * Stand-in for shlwapi.dll's SHMessageBoxCheck (ordinal #185), for running ConfigTool under Mono
  * on Linux. The box is shown on the terminal: title, text and buttons are printed, and the answer
  * and whether to stop showing the box are read from standard input. Boxes that the user stopped
- * are listed by name, one per line (line breaks in a name as spaces), in ~/.shmessageboxcheck.
+ * are listed by name, one per line, in ~/.shmessageboxcheck.
  */
 #include <ctype.h>
 #include <stdio.h>
@@ -22,27 +22,17 @@ static void choices_path(char *path, size_t size)
     snprintf(path, size, "%s/.shmessageboxcheck", home ? home : ".");
 }
 
-/* The name on one line, as it is listed. */
-static void one_line(const char *regVal, char *name, size_t size)
-{
-    snprintf(name, size, "%s", regVal);
-    for (char *p = name; *p; p++)
-        if (*p == '\r' || *p == '\n')
-            *p = ' ';
-}
-
 static int is_remembered(const char *regVal)
 {
-    char path[4096], line[16384], name[16384];
+    char path[4096], line[1024];
     int found = 0;
     choices_path(path, sizeof(path));
-    one_line(regVal, name, sizeof(name));
     FILE *f = fopen(path, "r");
     if (!f)
         return 0;
     while (!found && fgets(line, sizeof(line), f)) {
         line[strcspn(line, "\r\n")] = 0;
-        found = strcmp(line, name) == 0;
+        found = strcmp(line, regVal) == 0;
     }
     fclose(f);
     return found;
@@ -50,12 +40,11 @@ static int is_remembered(const char *regVal)
 
 static void remember(const char *regVal)
 {
-    char path[4096], name[16384];
+    char path[4096];
     choices_path(path, sizeof(path));
-    one_line(regVal, name, sizeof(name));
     FILE *f = fopen(path, "a");
     if (f) {
-        fprintf(f, "%s\n", name);
+        fprintf(f, "%s\n", regVal);
         fclose(f);
     }
 }
