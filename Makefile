@@ -3,7 +3,7 @@ DOTNET ?= dotnet
 CONFIGURATION ?= Debug
 PORT ?= 6255
 STUBS = stubs/bin/libkernel32.so stubs/bin/libshlwapi.so stubs/bin/Bridge.dll
-CONFIGTOOL_BIN = 001_ConfigTool/bin/$(CONFIGURATION)/net48
+CONFIGTOOL_BIN = ConfigTool/bin/$(CONFIGURATION)/net48
 SOURCE_DIR = run/Sources/AtscQam
 
 .PHONY: all build test run-configtool run-addin
