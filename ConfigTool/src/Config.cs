@@ -414,7 +414,7 @@ namespace ConfigTool
         // Converts a DictGen XML structure into a configuration file structure
         private static XmlDocument ConvertDictGenXmlStructureToXml(TextReader defStruct)
         {
-            XmlDocument xd = new XmlDocument();
+            XmlDocument xd;
             try
             {
                 xd = new XmlDocument();

@@ -246,8 +246,7 @@ namespace ConfigTool
             {
                 var fieldSize = Marshal.SizeOf(fieldInfo.FieldType);
                 IntPtr newAddr = new IntPtr(pAddr.ToInt64() + fieldOffset);
-                object newValue = Activator.CreateInstance(fieldInfo.FieldType);
-                newValue = Marshal.PtrToStructure(newAddr, fieldInfo.FieldType);
+                object newValue = Marshal.PtrToStructure(newAddr, fieldInfo.FieldType);
                 fieldInfo.SetValue(value, newValue);
 
                 fieldOffset += fieldSize;
@@ -397,9 +396,7 @@ namespace ConfigTool
 		    }
 		
 		    // move pointer to end of key string definition (header and aligned key)
-		    UInt32 result = 36;
-		    
-		    dReadPosSrc = dReadPosSrc + result;
+		    dReadPosSrc = dReadPosSrc + 36;
 		
 		    // read all string tables for all languages
 		    while (dReadPosSrc < dEnd)

@@ -115,7 +115,7 @@ namespace ConfigTool
           Close();
           break;
       }
-      m_wizardStep = (eWizardStep)m_wizardStep + 1;
+      m_wizardStep = m_wizardStep + 1;
     }
 
     private void PreviousButton_Click(object sender, EventArgs e)
