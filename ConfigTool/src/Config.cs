@@ -445,9 +445,7 @@ namespace ConfigTool
             {
                 foreach (XmlAttribute attribute in nd.Attributes)
                 {
-                    // The comparison argument is ignored; attribute names are always matched with
-                    // current-culture case-insensitivity.
-                    if (attribute.Name.Equals(attributeName, StringComparison.CurrentCultureIgnoreCase))
+                    if (attribute.Name.Equals(attributeName, stringComparison))
                     {
                         value = attribute.Value;
                         break;

@@ -78,7 +78,7 @@ namespace ConfigTool
             {
                 mbcflag |= MessageBoxCheckFlags.MB_ICONHAND;
             }
-            else if ((icon == MessageBoxIcon.Warning) || (icon == MessageBoxIcon.Warning))	// this is the same as MessageBoxIcon.Exclamation
+            else if ((icon == MessageBoxIcon.Warning) || (icon == MessageBoxIcon.Exclamation))	// this is the same as MessageBoxIcon.Exclamation
             {
                 mbcflag |= MessageBoxCheckFlags.MB_ICONEXCLAMATION;
             }
@@ -86,7 +86,7 @@ namespace ConfigTool
             {
                 mbcflag |= MessageBoxCheckFlags.MB_ICONQUESTION;
             }
-            else if (icon == MessageBoxIcon.Information || icon == MessageBoxIcon.Information)	// this is the same as MessageBoxIcon.Asterisk
+            else if (icon == MessageBoxIcon.Information || icon == MessageBoxIcon.Asterisk)	// this is the same as MessageBoxIcon.Asterisk
             {
                 mbcflag |= MessageBoxCheckFlags.MB_ICONINFORMATION;
             }
